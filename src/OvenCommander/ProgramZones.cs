@@ -23,3 +23,30 @@ namespace OvenCommander
 
     }
 }
+
+namespace OvenCommander
+{
+    /// <summary>
+    /// Zones of a two-temperature program. Temperatures are tenths of a degree Celsius, time is
+    /// seconds.
+    /// </summary>
+    public class ProgramZones_T1
+    {
+        public class Zone
+        {
+            public int front_;
+            public int rear_;
+            public int time_;
+        }
+    }
+
+    /// <summary>
+    /// Zones of a two-temperature program without fast cooling.
+    /// </summary>
+    public class ProgramZones_T2
+    {
+        public class Zone : ProgramZones_T1.Zone
+        {
+        }
+    }
+}
