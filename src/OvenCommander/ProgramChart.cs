@@ -497,9 +497,9 @@ namespace OvenCommander
         {
             AppCfg cfg = AppCfg.instance( );
             // Converted with tempUnit_, then scaled to tenths with truncation: 245.67 becomes
-            // 2456. The result is then clamped to the configured limits.
+            // 2456. The result is then clamped to the configured limits, which are whole degrees.
             int temp = (int)( tempUnit_.toBaseConvert(aTemp) * 10 );
-            temp = (int)cfg.tempLimits().limit( (TypeTemp)temp );
+            temp = Math.Min( Math.Max( temp, (int)cfg.tempLimits().min() * 10 ), (int)cfg.tempLimits().max() * 10 );
 
             if( program_ is Prg.ProgramTwoTemp)
             {
@@ -524,14 +524,15 @@ namespace OvenCommander
                 onProgramChanged( this, new EventArgs( ) );
         }
         /// <summary>
-        /// Reached from tempChange only when there are two series, for the series named "program
-        /// 1". update fills that series with rear temperatures.
+        /// Reached from tempChange only when there are two series, for the second series of the
+        /// shown unit ("program 1" or "Fprogram 1"). update fills that series with rear
+        /// temperatures.
         /// </summary>
         private void setZoneRearTemp( int aZoneIndex, double aTemp )
         {
             AppCfg cfg = AppCfg.instance( );
             int temp = (int)( tempUnit_.toBaseConvert(aTemp) * 10 );
-            temp = (int)cfg.tempLimits().limit( (TypeTemp)temp );
+            temp = Math.Min( Math.Max( temp, (int)cfg.tempLimits().min() * 10 ), (int)cfg.tempLimits().max() * 10 );
 
             if( program_ is Prg.ProgramTwoTemp )
             {
@@ -606,7 +607,7 @@ namespace OvenCommander
                 // through setZoneTemp.
                 if( CSeries.Count == 1 )
                     setZoneTemp( zoneIdx, temp );
-                else if( currentSeries_.Name == "program 1" )
+                else if( currentSeries_ == currentSeriesList_[1] )
                     setZoneRearTemp( zoneIdx, temp );
                 else
                     setZoneTemp( zoneIdx, temp );

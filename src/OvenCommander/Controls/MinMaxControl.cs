@@ -634,7 +634,7 @@ namespace OvenCommander.Controls
 						{
 							this.minT[i] = new LocalDataPoint(aTimeIndex, lValue);
 						}
-						else if (double.IsNaN(this.maxT[i].value) || (lValue > this.maxT[i].value))
+						if (double.IsNaN(this.maxT[i].value) || (lValue > this.maxT[i].value))
 						{
 							this.maxT[i] = new LocalDataPoint(aTimeIndex, lValue);
 						}
