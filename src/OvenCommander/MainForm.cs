@@ -173,13 +173,12 @@ namespace OvenCommander
 
         /// <summary>
         /// Readings are drawn at the time since collecting started, on the axis the program's
-        /// zones use.
+        /// zones use. Replies reach the clients on the window's thread, and addData copies the
+        /// values.
         /// </summary>
         private void dataCollector__onAdcData(object sender, DataCollector.AdcEventArgs e)
         {
-            double[] values = (double[])e.adc_.Clone();
-            DateTime time = new DateTime(0) + (e.timeStamp_ - collectStart_);
-            BeginInvoke(new Action(() => chartControl_.addData(time, values)));
+            chartControl_.addData(new DateTime(0) + (e.timeStamp_ - collectStart_), e.adc_);
         }
 
         internal void readProgram()
