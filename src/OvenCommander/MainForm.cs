@@ -70,7 +70,7 @@ namespace OvenCommander
             dataCollector_.init(connection_, chartControl_.getSeriesCount());
 
             connectButton_.Click += (s, e) => connect();
-            disconnectButton_.Click += (s, e) => disconnect();
+            disconnectButton_.Click += (s, e) => { disconnect(); setStatus("Disconnected"); };
             readButton_.Click += (s, e) => readProgram();
             writeButton_.Click += (s, e) => writeProgram();
             fahrenheitItem_.Click += (s, e) => cfg_.setTemperatureUnit(fahrenheitItem_.Checked ? Temperature.Unit.Celsius : Temperature.Unit.Fahrenheit);

@@ -22,10 +22,7 @@ namespace OvenCommander
 
 
     }
-}
 
-namespace OvenCommander
-{
     /// <summary>
     /// Zones of a two-temperature program. Temperatures are tenths of a degree Celsius, time is
     /// seconds.
