@@ -122,6 +122,14 @@ namespace OvenCommander.Tests
             form_.readButton_.PerformClick();
             TestOven.pumpUntil(() => form_.programChart_.getProgram() != program);
             Assert.InRange(((ProgramTwoTemp)form_.programChart_.getProgram()).zones_[0].front_, 1590, 1610);
+
+            form_.programBox_.Text = "2";
+            form_.readButton_.PerformClick();
+            TestOven.pumpUntil(() => form_.programChart_.getProgram() is ProgramErased);
+            Assert.Equal(0, form_.programChart_.CSeries[0].Points.Count);
+            form_.programBox_.Text = "next";
+            form_.readButton_.PerformClick();
+            Assert.StartsWith("Program: ", form_.status_.Text);
         }
     }
 }
