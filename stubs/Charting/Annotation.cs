@@ -6,18 +6,13 @@ using System.Drawing;
 
 namespace System.Windows.Forms.DataVisualization.Charting
 {
-    public class AnnotationCollection
+    public class AnnotationCollection : UpdatableCollection
     {
-        private readonly Chart chart;
-        private int suspendCount;
         internal readonly List<Annotation> Items = new List<Annotation>();
 
-        internal AnnotationCollection(Chart chart)
+        internal AnnotationCollection(Chart chart) : base(chart)
         {
-            this.chart = chart;
         }
-
-        internal bool IsSuspended { get { return suspendCount > 0; } }
 
         public void Add(Annotation annotation)
         {
@@ -28,19 +23,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
         public void Clear()
         {
             Items.Clear();
-            chart.Repaint();
-        }
-
-        /// <summary>No repaint is asked for until the matching ResumeUpdates.</summary>
-        public void SuspendUpdates()
-        {
-            suspendCount++;
-        }
-
-        public void ResumeUpdates()
-        {
-            if (suspendCount > 0)
-                suspendCount--;
             chart.Repaint();
         }
     }

@@ -12,6 +12,33 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
     public enum ChartValueType { Time }
 
+    /// <summary>A collection of the chart's that can hold back its repaints.</summary>
+    public abstract class UpdatableCollection
+    {
+        protected readonly Chart chart;
+        private int suspendCount;
+
+        internal UpdatableCollection(Chart chart)
+        {
+            this.chart = chart;
+        }
+
+        internal bool IsSuspended { get { return suspendCount > 0; } }
+
+        /// <summary>No repaint is asked for until the matching ResumeUpdates.</summary>
+        public void SuspendUpdates()
+        {
+            suspendCount++;
+        }
+
+        public void ResumeUpdates()
+        {
+            if (suspendCount > 0)
+                suspendCount--;
+            chart.Repaint();
+        }
+    }
+
     /// <summary>What HitTest found: the series and the index of the point ending the hit segment.</summary>
     public class HitTestResult
     {

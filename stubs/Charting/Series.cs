@@ -8,18 +8,13 @@ using System.Drawing;
 namespace System.Windows.Forms.DataVisualization.Charting
 {
     /// <summary>The chart's series, in drawing order. Adding one links it to the chart.</summary>
-    public class SeriesCollection : IEnumerable<Series>
+    public class SeriesCollection : UpdatableCollection, IEnumerable<Series>
     {
-        private readonly Chart chart;
-        private int suspendCount;
         internal readonly List<Series> Items = new List<Series>();
 
-        internal SeriesCollection(Chart chart)
+        internal SeriesCollection(Chart chart) : base(chart)
         {
-            this.chart = chart;
         }
-
-        internal bool IsSuspended { get { return suspendCount > 0; } }
 
         public Series this[int index] { get { return Items[index]; } }
 
@@ -37,19 +32,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
             series.Chart = null;
             chart.Repaint();
             return true;
-        }
-
-        /// <summary>No repaint is asked for until the matching ResumeUpdates.</summary>
-        public void SuspendUpdates()
-        {
-            suspendCount++;
-        }
-
-        public void ResumeUpdates()
-        {
-            if (suspendCount > 0)
-                suspendCount--;
-            chart.Repaint();
         }
 
         public IEnumerator<Series> GetEnumerator() { return Items.GetEnumerator(); }
