@@ -43,7 +43,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
         /// <summary>
         /// Sets both axis ranges from the usable points of the chart's enabled series: no points
-        /// give 0..1, a single value is widened by 1 on each side. Then repaints.
+        /// give 0..1, a single value is widened by 1 on each side; the vertical range keeps 5 % of
+        /// its span free above and below, so no line lies on the frame. Then repaints.
         /// </summary>
         public void RecalculateAxesScale()
         {
@@ -67,7 +68,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
                 }
             }
             AxisX.SetRange(minX, maxX);
-            AxisY.SetRange(minY, maxY);
+            double marginY = (maxY - minY) * 0.05;
+            AxisY.SetRange(minY - marginY, maxY + marginY);
             if (Chart != null)
                 Chart.Repaint();
         }

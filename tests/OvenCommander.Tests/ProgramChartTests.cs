@@ -92,10 +92,10 @@ namespace OvenCommander.Tests
         {
             ZoneTimeChangedEventArgs changed = null;
             programChart_.onProgramTimeChanged += (s, e) => changed = e;
-            // Zone 2's level is the top of the chart: grab it just right of and above its start,
-            // nearer to the corner sideways than to the level.
+            // Grab zone 2's level just right of and above its start, nearer to the corner
+            // sideways than to the level, and more than 4 pixels from the edge below the corner.
             double cornerX = Math.Ceiling(x(150)) + 2;
-            double cornerY = Math.Floor(y(240)) - 4;
+            double cornerY = Math.Ceiling(y(240)) - 4;
             TestOven.drag(chartControl_.chart1, cornerX, cornerY, x(120), cornerY);
 
             Assert.InRange(program_.zones_[1].time_, 59, 61);
