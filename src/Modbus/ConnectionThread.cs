@@ -193,6 +193,9 @@ namespace Modbus
             if (disposing)
             {
                 terminate();
+                serialDevice_.close();
+                transactionQueueSemaphore_.Close();
+                dataInBufferEvent_.Close();
             }
         }
 
@@ -279,6 +282,14 @@ namespace Modbus
                 serialDevice_.setTimeouts(timeouts_.minReadInterval_, timeouts_.writeTotalConstant_);
                 serialDevice_.SetEventNotification(1, dataInBufferEvent_);
                 isRunning_ = true;
+            }
+            // The thread passed over what was queued while the link was closed: wake it for each.
+            lock (txTransactionQueue_)
+            {
+                if (txTransactionQueue_.Count > 0)
+                {
+                    transactionQueueSemaphore_.Release(txTransactionQueue_.Count);
+                }
             }
             return true;
         }

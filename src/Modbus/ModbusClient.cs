@@ -191,6 +191,8 @@ namespace Modbus
         /// </summary>
         public uint readFileRecord(ModbusFileRecordList aFileRecList)
         {
+            validateConnection();
+
             ModbusTransaction transaction = new ModbusTransaction();
 
             if ((aFileRecList.Count() * 7) + 5 > 256)
@@ -219,7 +221,7 @@ namespace Modbus
                 transaction.txBuf_[t++] = (byte)fr.getRegCount();
             }
 
-            transaction.txBuf_[2] = (byte)(t - 2 - noOfRec);
+            transaction.txBuf_[2] = (byte)(t - 3);
 
             Crc16 crc = new Crc16(transaction.txBuf_, t);
 
@@ -245,9 +247,11 @@ namespace Modbus
         /// </summary>
         public UInt32 writeFileRecord(ModbusFileRecordList aFileRecList)
         {
+            validateConnection();
+
             var transaction = new ModbusTransaction();
 
-            byte t = 0;
+            uint t = 0;
 
             transaction.txBuf_[t++] = serverAddress_;//адрес сервера
             transaction.txBuf_[t++] = (byte)ModbusFunctions.WRITE_FILE_RECORD;
@@ -280,7 +284,7 @@ namespace Modbus
                 }
             }
 
-            transaction.txBuf_[2] = (byte)(t - 2 - noOfRec);
+            transaction.txBuf_[2] = (byte)(t - 3);
 
             Crc16 crc = new Crc16(transaction.txBuf_, t);
 
@@ -387,6 +391,10 @@ namespace Modbus
                 case ModbusFunctions.READ_DEVICE_IDENTIFICATION:
                     doReadDeviceIdentification(aTransaction);
                     break;
+                case ModbusFunctions.WRITE_SINGLE_REGISTER:
+                    if (onSingleRegisterWrite != null)
+                        onSingleRegisterWrite(this, new FakeEventArgs(aTransaction.info_));
+                    break;
             }
         }
 
@@ -456,6 +464,7 @@ namespace Modbus
                         if (t >= available)
                             break;
                         len = aTransaction.rxBuf_[t];
+                        n = (UInt16)((len - 1) / 2);
                     }
                 }
 
@@ -471,14 +480,13 @@ namespace Modbus
             {
                 ModbusFileRecordList fr = new ModbusFileRecordList();
 
-                UInt32 t = 2;
+                UInt32 t = 3;
                 UInt16 add;
                 UInt16 cnt;
 
                 while (t + 2 < aTransaction.rxCount_)
                 {
                     UInt16 refType = aTransaction.rxBuf_[t++];
-                    t++;
 
                     add = aTransaction.rxBuf_[t++];
                     add = (UInt16)((add << 8) + aTransaction.rxBuf_[t++]);

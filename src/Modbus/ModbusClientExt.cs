@@ -170,13 +170,16 @@ namespace Modbus
         /// </summary>
         private void tryExecuteNextTransaction()
         {
-            if (isBusy())
-                return;
+            lock (txTransactionQueue_)
+            {
+                if (isBusy())
+                    return;
 
-            Transaction txTransaction = popTxTransaction();
+                Transaction txTransaction = popTxTransaction();
 
-            if (txTransaction != null)
-                executeTransaction(ref txTransaction);
+                if (txTransaction != null)
+                    executeTransaction(ref txTransaction);
+            }
         }
 
         /// <summary>
@@ -237,7 +240,7 @@ namespace Modbus
             }
             catch (Exception)
             {
-                deleteTransaction(ref aTransaction);
+                deleteTransaction(ref rwTransaction_);
                 throw;
             }
         }
@@ -279,7 +282,7 @@ namespace Modbus
             }
             catch (Exception)
             {
-                deleteTransaction(ref aTransaction);
+                deleteTransaction(ref rwTransaction_);
                 throw;
             }
         }
@@ -406,7 +409,10 @@ namespace Modbus
             {
                 FileRecordAccessEventArgs e = new FileRecordAccessEventArgs(new TransactionInfo(), new ModbusFileRecordList());
 
-                transactionComplete(e, rwTransaction_);
+                if (rwTransaction_ is TransactionSend)
+                    writeFileDone(e.info_);
+                else
+                    transactionComplete(e, rwTransaction_);
                 rwTransaction_ = null;
             }
         }

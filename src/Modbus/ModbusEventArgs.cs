@@ -54,5 +54,17 @@ namespace Modbus
     public class TransactionDoneEventArgs : EventArgs { }
     public class MultipleBitsAccessEventArgs : EventArgs { }
     public class DiagnosticsEventArgs : EventArgs { }
-    public class FakeEventArgs : EventArgs { }
+
+    /// <summary>
+    /// The reply to a single write; of the events it types only onSingleRegisterWrite is raised.
+    /// </summary>
+    public class FakeEventArgs : EventArgs
+    {
+        public TransactionInfo info_;
+
+        public FakeEventArgs(TransactionInfo aInfo)
+        {
+            info_ = aInfo;
+        }
+    }
 }

@@ -5,6 +5,7 @@ namespace Modbus
     public enum ModbusFunctions
     {
         READ_MULTIPLE_REGISTERS = 3,
+        WRITE_SINGLE_REGISTER = 6,
         WRITE_MULTIPLE_REGISTERS = 16,
         READ_FILE_RECORD = 20,
         WRITE_FILE_RECORD = 21,

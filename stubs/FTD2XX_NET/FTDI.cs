@@ -245,6 +245,11 @@ namespace FTD2XX_NET
         {
             byte function = aFrame[1];
             List<byte> reply = new List<byte> { aFrame[0], function };
+            // A file record request's byte count covers the rest of the frame.
+            if ((function == 20 || function == 21) && aFrame[2] != aLength - 3)
+            {
+                return exception(aFrame, 3);
+            }
             switch (function)
             {
                 case 3:
@@ -274,7 +279,6 @@ namespace FTD2XX_NET
                 }
                 case 20:
                 {
-                    // sub-requests are taken from the frame length, the byte count is not used
                     List<byte> data = new List<byte>();
                     for (int p = 3; p + 7 <= aLength; p += 7)
                     {
