@@ -82,8 +82,8 @@ namespace OvenCommander
         private bool enabled_ = true;
         private bool isTimeHeld_;
         /// <summary>
-        /// Point index of the drag in progress, -1 when there is none. It is set once per drag in
-        /// isTimeHeld and cleared on button release or click.
+        /// End point (2i+1) of the zone grabbed by the drag in progress, -1 when there is none. It
+        /// is set once per drag in isTimeHeld and cleared on button release or click.
         /// </summary>
         private int lastIndex_ = -1;
  
@@ -567,9 +567,13 @@ namespace OvenCommander
 
                 int zoneIdx = (lastIndex_ - 2) / 2;
                 double dateTime = chart_.ChartAreas[0].AxisX.PixelPositionToValue( e.Location.X );
-                // Only series 0 of the displayed unit is moved here; Y values are untouched.
-                currentSeriesList_[0].Points[lastIndex_ - 2].XValue = dateTime;
-                currentSeriesList_[0].Points[lastIndex_ - 1].XValue = dateTime;
+                // Every series of both units is moved, so they keep sharing X values; Y values are
+                // untouched.
+                foreach( Series s in CSeries.Concat( FSeries ) )
+                {
+                    s.Points[lastIndex_ - 2].XValue = dateTime;
+                    s.Points[lastIndex_ - 1].XValue = dateTime;
+                }
                 
                 // X values match in both units, so reading from CSeries works whichever unit is
                 // shown.
@@ -612,6 +616,13 @@ namespace OvenCommander
                 else
                     setZoneTemp( zoneIdx, temp );
 
+                // The same line of the other unit follows, so switching units shows the new level.
+                bool isCelsius = currentSeriesList_ == CSeries;
+                Series other = ( isCelsius ? FSeries : CSeries )[currentSeriesList_.IndexOf( currentSeries_ )];
+                double otherTemp = isCelsius ? Temperature.convertToFahrenheit( temp ) : tempUnit_.toBaseConvert( temp );
+                other.Points[lastIndex_].SetValueY( otherTemp );
+                other.Points[lastIndex_ - 1].SetValueY( otherTemp );
+
                 chart_.Invalidate( );
             }
             catch { }
@@ -619,7 +630,7 @@ namespace OvenCommander
 
         /// <summary>
         /// Decides once per drag whether it edits time or temperature, and records the grabbed
-        /// point in lastIndex_ as a side effect. Returns true when the pointer is nearer
+        /// zone's end point in lastIndex_ as a side effect. Returns true when the pointer is nearer
         /// horizontally to an end of the grabbed segment than vertically to its level or the
         /// previous zone's level, that is, when it sits on a vertical edge.
         /// </summary>
@@ -629,7 +640,8 @@ namespace OvenCommander
             {
                 if( e.Button != MouseButtons.Left )
                     return false;
-                lastIndex_ = hitResult.PointIndex;
+                // A hit on a zone's start point (2i) takes that zone's end point (2i+1).
+                lastIndex_ = hitResult.PointIndex | 1;
 
                 Axis axisX = chart_.ChartAreas[0].AxisX;
                 Axis axisY = chart_.ChartAreas[0].AxisY;

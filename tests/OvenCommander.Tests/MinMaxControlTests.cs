@@ -51,6 +51,7 @@ namespace OvenCommander.Tests
         [Fact]
         public void FahrenheitConvertsTemperaturesAndRates()
         {
+            new MinMaxControl().setTemperatureUnit(Temperature.Unit.Fahrenheit); // before any chart
             addSamples(40.0, 30.0, 35.0);
             minMax_.setTemperatureUnit(Temperature.Unit.Fahrenheit);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms.DataVisualization.Charting;
 using OvenCommander.Controls;
@@ -38,6 +39,11 @@ namespace OvenCommander.Tests
         private double y(double aTemperature)
         {
             return chartControl_.chart1.ChartAreas[0].AxisY.ValueToPixelPosition(aTemperature);
+        }
+
+        private Series series(string aName)
+        {
+            return chartControl_.chart1.Series.Single(s => s.Name == aName);
         }
 
         [Fact]
@@ -102,6 +108,34 @@ namespace OvenCommander.Tests
             Assert.Equal(60, program_.zones_[0].time_);
             Assert.Equal(30, program_.zones_[2].time_);
             Assert.Equal(1, changed.zoneIndex_);
+        }
+
+        [Fact]
+        public void DraggingAZoneLevelFromItsStartMovesThatZoneInBothUnits()
+        {
+            // Beside the edge before zone 2, at zone 2's level.
+            TestOven.drag(chartControl_.chart1, x(150) - 2, y(240), x(150) - 2, y(220));
+
+            Assert.InRange(program_.zones_[2].front_, 2190, 2210);
+            Assert.Equal(2000, program_.zones_[1].front_);
+            Assert.InRange(series("Fprogram 0").Points[4].YValues[0], 426.0, 430.0);
+            Assert.Equal(392.0, series("Fprogram 0").Points[3].YValues[0]);
+        }
+
+        [Fact]
+        public void DraggingZoneEdgesInFahrenheitStoresTheZoneTimesAndKeepsTheZoneStarts()
+        {
+            programChart_.setTemperatureUnit(Temperature.Unit.Fahrenheit);
+            // Zone 1's level beside its start, then the edge before zone 2 itself.
+            double cornerX = Math.Ceiling(x(60)) + 2;
+            double cornerY = Math.Ceiling(y(392)) - 4;
+            TestOven.drag(chartControl_.chart1, cornerX, cornerY, x(80), cornerY);
+            double zone1Start = series("Fprogram 0").Points[2].XValue;
+            TestOven.drag(chartControl_.chart1, x(150), y(455), x(170), y(455));
+
+            Assert.InRange(program_.zones_[0].time_, 79, 81);
+            Assert.InRange(program_.zones_[1].time_, 89, 91);
+            Assert.Equal(zone1Start, series("Fprogram 0").Points[2].XValue);
         }
     }
 }

@@ -262,26 +262,31 @@ namespace OvenCommander.Controls
 			foreach (Label lLabel in this.channelLebels)
 			{
 				this.groupBox1.Controls.Remove(lLabel);
+				lLabel.Dispose();
 			}
 
 			foreach (Label lLabel in this.minTempLabels)
 			{
 				this.groupBox1.Controls.Remove(lLabel);
+				lLabel.Dispose();
 			}
 
 			foreach (Label lLabel in this.maxTempLabels)
 			{
 				this.groupBox1.Controls.Remove(lLabel);
+				lLabel.Dispose();
 			}
 
 			foreach (Label lLabel in this.mindTLabels)
 			{
 				this.groupBox1.Controls.Remove(lLabel);
+				lLabel.Dispose();
 			}
 
 			foreach (Label lLabel in this.maxdTLabels)
 			{
 				this.groupBox1.Controls.Remove(lLabel);
+				lLabel.Dispose();
 			}
 
 			this.channelLebels = new Label[lSeriesCount];
@@ -695,6 +700,11 @@ namespace OvenCommander.Controls
 
 		private void hideAnnotation()
 		{
+			if (this.chartControl_ == null)
+			{
+				return;
+			}
+
 			this.annotationGroup.hide();
 		}
 
