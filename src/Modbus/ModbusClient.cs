@@ -111,7 +111,7 @@ namespace Modbus
             var transaction = new ModbusTransaction();
 
             transaction.txBuf_[t++] = serverAddress_;
-            transaction.txBuf_[t++] = 0x06;
+            transaction.txBuf_[t++] = (byte)ModbusFunctions.WRITE_SINGLE_REGISTER;
 
             transaction.txBuf_[t++] = (byte)(aRegAddr >> 8);
             transaction.txBuf_[t++] = (byte)aRegAddr;
@@ -407,7 +407,7 @@ namespace Modbus
             {
                 UInt32 address = ((UInt32)aTransaction.txBuf_[2] << 8) + aTransaction.txBuf_[3];
 
-                UInt32 count = ((UInt32)aTransaction.txBuf_[4] << 8) + (UInt32)aTransaction.txBuf_[5];
+                UInt32 count = ((UInt32)aTransaction.txBuf_[4] << 8) + aTransaction.txBuf_[5];
 
                 ushort[] registers;
 
@@ -522,7 +522,7 @@ namespace Modbus
             {
                 UInt32 address = ((UInt32)aTransaction.txBuf_[2] << 8) + aTransaction.txBuf_[3];
 
-                UInt32 quantity = ((UInt32)aTransaction.txBuf_[4] << 8) + (UInt32)aTransaction.txBuf_[5];
+                UInt32 quantity = ((UInt32)aTransaction.txBuf_[4] << 8) + aTransaction.txBuf_[5];
 
                 ushort[] registers = new ushort[quantity];
 
@@ -644,7 +644,7 @@ namespace Modbus
         /// </summary>
         public byte serverAddress
         {
-            set { serverAddress_ = (byte)value; }
+            set { serverAddress_ = value; }
             get { return serverAddress_; }
         }
         //-------------------------
