@@ -205,8 +205,7 @@ namespace OvenCommander
             // 51.
             if ( versionObj == null || (long)versionObj != 51)
             {
-                versionObj = 51;
-                setRVersion((int)versionObj);
+                setRVersion(51);
                 overrideLimits = true;
             }
 

@@ -80,7 +80,7 @@ namespace OvenCommander
             {
                 // On a count mismatch the buffer keeps its previous readings, which are still
                 // reported below with a fresh time stamp.
-                if( (long)e.regCount_ == adcData_.Count( ) )
+                if( e.regCount_ == adcData_.Count( ) )
                 {
                     for( int i = 0; i < adcData_.Count( ); i++ )
                     {

@@ -13,13 +13,13 @@ namespace OvenCommander
         {
             // Unsigned subtraction: an address below 8448 wraps to a large id instead of going
             // negative; 8450 gives id 2.
-            return (uint)(aFile - PROGRAM_FILES_BEGIN);
+            return aFile - PROGRAM_FILES_BEGIN;
         }
 
         public static uint programIdToFile(uint aProgramIndex)
         {
             // Inverse of programFileToId; id 0 maps to address 8448.
-            return (uint)(PROGRAM_FILES_BEGIN + aProgramIndex);
+            return PROGRAM_FILES_BEGIN + aProgramIndex;
         }
 
     }
