@@ -146,8 +146,7 @@ namespace OvenCommander
                 "Program",
             };
 
-            int seriesCount = aSeriesCount;
-            for( int i = 0; i < seriesCount; i++ )
+            for( int i = 0; i < aSeriesCount; i++ )
             {
                 Series program = new Series( "program " + i.ToString() );
                 if( i < namesOfSeries.Count() )
@@ -169,7 +168,7 @@ namespace OvenCommander
                 program.BorderWidth = 3;
                 CSeries.Add( program );
             }
-            for( int i = 0; i < seriesCount; i++ )
+            for( int i = 0; i < aSeriesCount; i++ )
             {
                 Series program = new Series( "Fprogram " + i.ToString() );
                 if( i < namesOfSeries.Count() )
@@ -396,7 +395,6 @@ namespace OvenCommander
                 return;
 
             clearProgram( );
-            int idx = 0;
             DateTime starts = new DateTime(0);
 
             foreach( ProgramZones_T1.Zone z in aProgram.zones_)
@@ -410,8 +408,6 @@ namespace OvenCommander
                 DateTime zoneStarts = starts;
                 addZoneToCHart(0, ref starts, temp1, z.time_ );
                 addZoneToCHart( 1, ref zoneStarts, temp2, z.time_ );
-
-                idx++;
             }
         }
 
@@ -421,7 +417,6 @@ namespace OvenCommander
                 return;
 
             clearProgram( );
-            int idx = 0;
             DateTime starts = new DateTime(0);
 
             foreach( ProgramZones_T2.Zone z in aProgram.zones_)
@@ -432,8 +427,6 @@ namespace OvenCommander
                 DateTime zoneStarts = starts;
                 addZoneToCHart( 0, ref starts, temp1, z.time_ );
                 addZoneToCHart( 1, ref zoneStarts, temp2, z.time_ );
-
-                idx++;
             }
         }
 
@@ -443,7 +436,6 @@ namespace OvenCommander
                 return;
 
             clearProgram( );
-            int idx = 0;
             DateTime starts = new DateTime(0);
 
             foreach( ProgramOneTemp.Zone z in aProgram.zones_)
@@ -451,8 +443,6 @@ namespace OvenCommander
                 double temp1 = z.temp_ / 10.0;
 
                 addZoneToCHart( 0, ref starts, temp1, z.time_ );
-
-                idx++;
             }
         }
         
@@ -472,7 +462,7 @@ namespace OvenCommander
         {
             // Clamped to the configured limits before storing, so the reported time can differ
             // from the dragged one.
-            aTime = (int)AppCfg.instance().timeLimits().limit( (TypeTime)aTime );
+            aTime = (int)AppCfg.instance().timeLimits().limit( aTime );
             if( program_ is Prg.ProgramTwoTemp )
             {
                 (program_ as Prg.ProgramTwoTemp).zones_[aZoneIndex].time_ = aTime;
